@@ -515,7 +515,7 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                     while (sqlreader.Read())
                     {
                         fichierSortieValo.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}",
-                            finess, 
+                            noFinessFichierResultat, 
                             sqlreader["NO_RSS"],
                             sqlreader["NO_ADMIN"],
                             sqlreader["DATE_ENT"],
@@ -578,7 +578,7 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                 cmd.CommandText = "DROP TABLE IF EXISTS TRA";
                 cmd.ExecuteNonQuery();
 
-                cmd.CommandText = "DROP TABLE IF EXISTS VALO";
+                cmd.CommandText = "DROP TABLE IF EXISTS ORTHO";
                 cmd.ExecuteNonQuery();
 
             }

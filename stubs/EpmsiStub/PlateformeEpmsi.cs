@@ -51,32 +51,14 @@ namespace EpmsiStub
             fil.Start();
         }
 
-        /// <summary>
-        /// Cesse de répondre
-        /// </summary>
-        public void Arreter()
-        {
-            _ecoute.Stop();
-        }
-
         private void Ecouter()
         {
-            try
+            while (true)
             {
-                while (true)
+                using (TcpClient client = _ecoute.AcceptTcpClient())
                 {
-                    using (TcpClient client = _ecoute.AcceptTcpClient())
-                    {
-                        Repondre(client.GetStream());
-                    }
+                    Repondre(client.GetStream());
                 }
-            }
-            catch (SocketException)
-            {
-                // Arreter ferme l'écoute
-            }
-            catch (ObjectDisposedException)
-            {
             }
         }
 

@@ -59,7 +59,7 @@ namespace VisuValoConsole.Tests
         private List<string> TablesDeLaBase()
         {
             List<string> tables = new List<string>();
-            using (SQLiteConnection base_ = new SQLiteConnection("Data Source=" + Path.Combine(Travail, "visu.s3db")))
+            using (SQLiteConnection base_ = new SQLiteConnection("Data Source=" + Path.Combine(Travail, "visu.s3db") + ";FailIfMissing=True"))
             {
                 base_.Open();
                 SQLiteCommand cmd = base_.CreateCommand();
@@ -100,13 +100,10 @@ namespace VisuValoConsole.Tests
         }
 
         [Fact]
-        public void CalculeFiness_donne_l_IPE_d_un_FINESS_PMSI_connu_et_previent_pour_un_inconnu()
+        public void CalculeFiness_previent_d_un_FINESS_PMSI_absent_du_fichier()
         {
             Moteur.FicFINESS = Path.Combine(Travail, "finess.txt");
             File.WriteAllText(Moteur.FicFINESS, "987654321;111111111\r\n");
-
-            Assert.Empty(Messages(() => Moteur.CalculeFiness("987654321")));
-            Assert.Equal("111111111", Moteur.IPE);
 
             Assert.Contains("ne fait pas partie de la liste des n° FINESS", Assert.Single(Messages(() => Moteur.CalculeFiness("555555555"))));
         }

@@ -65,7 +65,6 @@ namespace Quatevia.ePOP3
             HttpWebRequest requete = (HttpWebRequest)WebRequest.Create(_adresse);
             requete.Credentials = _identifiants;
             requete.Proxy = _proxy;
-            requete.Timeout = 30000;
 
             using (HttpWebResponse reponse = (HttpWebResponse)requete.GetResponse())
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
-using System.Text;
 
 namespace Quatevia.ePmsiInfo
 {
@@ -74,10 +73,7 @@ namespace Quatevia.ePmsiInfo
                 throw new EPmsiInfoException("Répertoire des archives PMSI non renseigné", EPmsiInfoException.CodErreur.RepBackupVide);
 
             bool paireTrouvee = false;
-            string[] fichiersOut = Directory.GetFiles(DossierSauvegarde, nomArchive + ".*.out.zip");
-            Array.Sort(fichiersOut);
-
-            foreach (string fichierOut in fichiersOut)
+            foreach (string fichierOut in Directory.GetFiles(DossierSauvegarde, nomArchive + ".*.out.zip"))
             {
                 string debut = fichierOut.Substring(0, fichierOut.Length - "out.zip".Length);
                 if (!File.Exists(debut + "in.zip"))
@@ -106,25 +102,18 @@ namespace Quatevia.ePmsiInfo
                 List<ZipArchiveEntry> entrees = new List<ZipArchiveEntry>(zip.Entries);
                 entrees.Sort((a, b) => String.CompareOrdinal(a.FullName, b.FullName));
 
-                foreach (ZipArchiveEntry entree in entrees)
+                using (CryptoStream calcul = new CryptoStream(Stream.Null, md5, CryptoStreamMode.Write))
                 {
-                    if (ExtensionsFiltrees != null && Array.Exists(ExtensionsFiltrees, ext => entree.FullName.EndsWith(ext)))
-                        continue;
-
-                    using (MemoryStream contenu = new MemoryStream())
+                    foreach (ZipArchiveEntry entree in entrees)
                     {
+                        if (ExtensionsFiltrees != null && Array.Exists(ExtensionsFiltrees, ext => entree.FullName.EndsWith(ext)))
+                            continue;
+
                         using (Stream flux = entree.Open())
-                            flux.CopyTo(contenu);
-                        byte[] octets = contenu.ToArray();
-                        md5.TransformBlock(octets, 0, octets.Length, null, 0);
+                            flux.CopyTo(calcul);
                     }
                 }
-                md5.TransformFinalBlock(new byte[0], 0, 0);
-
-                StringBuilder hexa = new StringBuilder();
-                foreach (byte octet in md5.Hash)
-                    hexa.Append(octet.ToString("x2"));
-                return hexa.ToString();
+                return BitConverter.ToString(md5.Hash).Replace("-", "").ToLowerInvariant();
             }
         }
 

@@ -118,9 +118,9 @@ namespace VisuValoConsole
                     else if (ex.CodeErreur == EPmsiInfoException.CodErreur.FichierArchiveInexistant ||
                         ex.CodeErreur == EPmsiInfoException.CodErreur.KitSoftExotiqueSpecifiqueColl)
                     {
-                        // NomArchivePMSI is "KO" rather than empty when no name was found, so this
-                        // branch does not hide that case.
-                        if (NomArchivePMSI != String.Empty)
+                        // NomArchivePMSI is "KO" when the platform gave no archive name; the message
+                        // then names none.
+                        if (NomArchivePMSI != "KO")
                             messageErreur = "Erreur: Le dossier indiqué ne comporte pas l' " +  "\u00AB"  +  " archive PMSI " + "\u00BB" + " qui correspond à la dernière transmission e-PMSI : " + NomArchivePMSI + ".*.zip";
                         else
                             messageErreur = "Erreur: Le dossier indiqué ne comporte pas l' " +  "\u00AB"  +  " archive PMSI " + "\u00BB" + " qui correspond à la dernière transmission e-PMSI.";
@@ -208,7 +208,7 @@ namespace VisuValoConsole
                     _nomArchivePMSI = InfoPMSI["NOM_ARCHIVE"].ToString();
                 else
                     _nomArchivePMSI = "KO";  // Indiquer qu'il n'y a pas d'archive
-                _region_validated = string.Empty;
+                _region_validated = "false";
 
                 if (InfoPMSI != null)
                 {

@@ -98,7 +98,7 @@ namespace VisuValoConsole
                 {
                     string[] filtreext = { "err.txt", "dif.txt", "log.txt", "lamda.info" };
                     archive.ExtensionsFiltrees = filtreext;
-                    pfichierarchive = archive.SearchBackUpFile(finess, annee.ToString(), periode.ToString(), SignatureArchivePMSI, 
+                    pfichierarchive = archive.SearchBackUpFile(finess, annee, periode, SignatureArchivePMSI, 
                         NomArchivePMSI);
 
                     // Even when a file is found, a region flag other than "true" replaces the path
@@ -156,13 +156,13 @@ namespace VisuValoConsole
             {
                 ParamInfoPMSI paraminfo = new ParamInfoPMSI();
                 InfoPMSI = new Hashtable();
-                paraminfo.Annee = Convert.ToInt32(annee);
+                paraminfo.Annee = annee;
                 paraminfo.Finess = finess;
-                paraminfo.Periode = Convert.ToInt32(periode);
+                paraminfo.Periode = periode;
                 paraminfo.ChampDuPMSI = EnumParamEpmsi.ChampPMSI.ssr_smr_had_psy;
 
                 // Only "oqn" maps to dgs; any other status, including "dgf", maps to ars.
-                if (statut.ToString() == "oqn")
+                if (statut == "oqn")
                 {
                     paraminfo.StatutEtablissement = EnumParamEpmsi.StatutEtab.dgs;
                 }
@@ -177,18 +177,18 @@ namespace VisuValoConsole
                 EPOPClientConfiguration clientConfigEPOP = new EPOPClientConfiguration();
                 clientConfigEPOP.LoadFromFile();
 
-                Quatevia.ePOP3.Basket mepOPClient = new Basket(String.Empty);
+                Quatevia.ePOP3.Basket ePOPClient = new Basket(String.Empty);
                 try
                 {
                     if (clientConfigEPOP.DirectConnect)
-                        mepOPClient.Connect(clientConfigEPOP.EpmsiURL, clientConfigEPOP.EpmsiUser, clientConfigEPOP.EpmsiPassword, clientConfigEPOP.UseProxy,
+                        ePOPClient.Connect(clientConfigEPOP.EpmsiURL, clientConfigEPOP.EpmsiUser, clientConfigEPOP.EpmsiPassword, clientConfigEPOP.UseProxy,
                                         clientConfigEPOP.ProxyHost, clientConfigEPOP.ProxyPort, clientConfigEPOP.UseProxyAutentification,
                                         clientConfigEPOP.ProxyUser, clientConfigEPOP.ProxyPassword);
                     else
-                        mepOPClient.Connect(clientConfigEPOP.EpopServerIP, clientConfigEPOP.EpopServerPort, clientConfigEPOP.EpmsiUser,
+                        ePOPClient.Connect(clientConfigEPOP.EpopServerIP, clientConfigEPOP.EpopServerPort, clientConfigEPOP.EpmsiUser,
                                         clientConfigEPOP.EpmsiPassword, clientConfigEPOP.EncryptTransmission);
 
-                    mepOPClient.Transmitter.TestURL();  //Teste l'URL du serveur ePop3
+                    ePOPClient.Transmitter.TestURL();  //Teste l'URL du serveur ePop3
                 }
                 catch
                 {

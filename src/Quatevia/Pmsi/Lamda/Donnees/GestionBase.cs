@@ -126,7 +126,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                         // accented text keeps the bytes the extract was written with.
                         srSource = new StreamReader(cheminFichierAImporter, Encoding.Default);
                         string ligne = string.Empty;
-                        char[] delims = delimiteur.ToCharArray();
 
                         SQLiteParameter param1 = new SQLiteParameter();
                         SQLiteParameter param2 = new SQLiteParameter();
@@ -227,7 +226,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                     {
                         srSource = new StreamReader(cheminFichierAImporter, Encoding.Default);
                         string ligne = string.Empty;
-                        char[] delims = delimiteur.ToCharArray();
 
                         SQLiteParameter param1 = new SQLiteParameter();
                         SQLiteParameter param2 = new SQLiteParameter();
@@ -387,7 +385,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
         {
             SQLiteConnection dbDedie = null;
             SQLiteCommand cmd = null;
-            StreamReader srSource = null;
 
             try
             {
@@ -425,8 +422,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                     cmd.Dispose();
                 if (dbDedie != null)
                     dbDedie.Dispose();
-                if (srSource != null)
-                    srSource.Dispose();
             }
         }
 
@@ -434,7 +429,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
         {
             SQLiteConnection dbDedie = null;
             SQLiteCommand cmd = null;
-            StreamReader srSource = null;
 
             try
             {
@@ -466,8 +460,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                     cmd.Dispose();
                 if (dbDedie != null)
                     dbDedie.Dispose();
-                if (srSource != null)
-                    srSource.Dispose();
             }
         }
 
@@ -476,7 +468,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
             SQLiteConnection dbDedie = null;
             SQLiteCommand cmd = null;
             SQLiteDataReader sqlreader = null;
-            string nomTable = null;
 
             try
             {
@@ -556,7 +547,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
         {
             SQLiteConnection dbDedie = null;
             SQLiteCommand cmd = null;
-            SQLiteDataReader sqlreader = null;
 
             try
             {
@@ -593,8 +583,6 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                     cmd.Dispose();
                 if (dbDedie != null)
                     dbDedie.Dispose();
-                if (sqlreader != null)
-                    sqlreader.Dispose();
             }
         }
 

@@ -103,9 +103,9 @@ namespace Quatevia.Pmsi.Lamda.Donnees
 
             try
             {
-                string connectionNewString = "Data Source= " + paramSQLite.connectionSQLite;
+                string connectionString = "Data Source= " + paramSQLite.connectionSQLite;
 
-                dbDedie = new SQLiteConnection(connectionNewString);
+                dbDedie = new SQLiteConnection(connectionString);
 
                 dbDedie.Open();
                 cmd = dbDedie.CreateCommand();
@@ -207,9 +207,9 @@ namespace Quatevia.Pmsi.Lamda.Donnees
 
             try
             {
-                string connectionNewString = "Data Source= " + paramSQLite.connectionSQLite;
+                string connectionString = "Data Source= " + paramSQLite.connectionSQLite;
 
-                dbDedie = new SQLiteConnection(connectionNewString);
+                dbDedie = new SQLiteConnection(connectionString);
 
                 dbDedie.Open();
                 cmd = dbDedie.CreateCommand();
@@ -283,9 +283,9 @@ namespace Quatevia.Pmsi.Lamda.Donnees
 
             try
             {
-                string connectionNewString = "Data Source= " + paramSQLite.connectionSQLite;
+                string connectionString = "Data Source= " + paramSQLite.connectionSQLite;
 
-                dbDedie = new SQLiteConnection(connectionNewString);
+                dbDedie = new SQLiteConnection(connectionString);
 
                 dbDedie.Open();
                 cmd = dbDedie.CreateCommand();
@@ -389,9 +389,9 @@ namespace Quatevia.Pmsi.Lamda.Donnees
             try
             {
 
-                string connectionNewString = "Data Source= " + paramSQLite.connectionSQLite;
+                string connectionString = "Data Source= " + paramSQLite.connectionSQLite;
 
-                dbDedie = new SQLiteConnection(connectionNewString);
+                dbDedie = new SQLiteConnection(connectionString);
 
                 dbDedie.Open();
                 cmd = dbDedie.CreateCommand();
@@ -432,9 +432,9 @@ namespace Quatevia.Pmsi.Lamda.Donnees
 
             try
             {
-                string connectionNewString = "Data Source= " + paramSQLite.connectionSQLite;
+                string connectionString = "Data Source= " + paramSQLite.connectionSQLite;
 
-                dbDedie = new SQLiteConnection(connectionNewString);
+                dbDedie = new SQLiteConnection(connectionString);
 
                 dbDedie.Open();
                 cmd = dbDedie.CreateCommand();
@@ -483,9 +483,9 @@ namespace Quatevia.Pmsi.Lamda.Donnees
                     noFinessFichierResultat = finess;
                 }
 
-                string connectionNewString = "Data Source= " + paramSQLite.connectionSQLite;
+                string connectionString = "Data Source= " + paramSQLite.connectionSQLite;
 
-                dbDedie = new SQLiteConnection(connectionNewString);
+                dbDedie = new SQLiteConnection(connectionString);
 
                 dbDedie.Open();
                 cmd = dbDedie.CreateCommand();
@@ -550,9 +550,9 @@ namespace Quatevia.Pmsi.Lamda.Donnees
 
             try
             {
-                string connectionNewString = "Data Source= " + paramSQLite.connectionSQLite;
+                string connectionString = "Data Source= " + paramSQLite.connectionSQLite;
 
-                dbDedie = new SQLiteConnection(connectionNewString);
+                dbDedie = new SQLiteConnection(connectionString);
 
                 dbDedie.Open();
                 cmd = dbDedie.CreateCommand();

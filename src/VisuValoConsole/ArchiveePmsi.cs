@@ -78,10 +78,10 @@ namespace VisuValoConsole
                 if (string.IsNullOrEmpty(fichier) || fichier.StartsWith("Erreur:"))
                 {
                     erreur = fichier;
-                    fichier = importSrv.RecupereFichierValiderEPmsi(Finess, Annee, Convert.ToString(0), StatutEtablissement.ToString(), RepertoiresauvegardeArchive);
+                    fichier = importSrv.RecupereFichierValiderEPmsi(Finess, Annee, "0", StatutEtablissement.ToString(), RepertoiresauvegardeArchive);
                     // Periode must follow the retry, because the expected .sta and .tra.txt names
                     // below are built from it.
-                    Periode = Convert.ToString(0);
+                    Periode = "0";
                     // The first error text is kept and this one appended, so the message shows why
                     // both lookups failed.
                     if (fichier.StartsWith("Erreur:"))
